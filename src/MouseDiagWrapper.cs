@@ -57,7 +57,7 @@ namespace MouseDiagEvents
             {
                 // true means the test is passed
 
-                if (MouseTest->RunTest(test, null, 0) == 0)
+                if (MouseTest->RunTest(test, (sbyte*)pDevId, 0) == 0)
                     passed = false;
                 else
                     passed = true;
