@@ -11,10 +11,7 @@ namespace MouseDiagEvents
         unsafe private Diagnostic.TestEvent* MouseTest;
         private Mutex mut;
         public string TestResults;
-        /// <summary>
-        /// Static, so one cancel flag is shared by every wrapper instance.
-        /// </summary>
-        private static bool _cancel;
+        private bool _cancel;
         
         unsafe public MouseDiagWrapper()
         {

@@ -39,4 +39,23 @@ public class MouseDiagWrapperTests
             Assert.Equal("Mouse Test Failed", wrapper.TestResults);
         }
     }
+
+    [Fact]
+    public void CancelMarksOnlyItsOwnWrapper()
+    {
+        string device = Device(9, 0, 0, 10, 0, 0);
+
+        using (MouseDiagWrapper a = new MouseDiagWrapper())
+        {
+            a.SetCancelFlag(true);
+            Assert.False(a.RunTest(7, device));
+            Assert.Equal("Mouse Test Cancelled", a.TestResults);
+        }
+
+        using (MouseDiagWrapper b = new MouseDiagWrapper())
+        {
+            b.RunTest(7, device);
+            Assert.Equal("Mouse Test Aborted", b.TestResults);
+        }
+    }
 }
