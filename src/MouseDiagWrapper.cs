@@ -28,6 +28,7 @@ namespace MouseDiagEvents
             if (disposing)
             {
                 Marshal.FreeHGlobal((IntPtr)MouseTest);
+                MouseTest = null;
 
                 if (mut != null)
                     mut.Dispose();

@@ -41,6 +41,14 @@ public class MouseDiagWrapperTests
     }
 
     [Fact]
+    public void DisposeTwiceFreesTheTestOnce()
+    {
+        MouseDiagWrapper wrapper = new MouseDiagWrapper();
+        wrapper.Dispose();
+        wrapper.Dispose();
+    }
+
+    [Fact]
     public void CancelMarksOnlyItsOwnWrapper()
     {
         string device = Device(9, 0, 0, 10, 0, 0);
